@@ -10,8 +10,8 @@ public static class Defs
     /// Registry paths of the watchdog service and its per-application parameters. The key name must
     /// match the service name passed to ServiceController in MainForm.
     /// </summary>
-    public const string WATCHDOG_SERVICE_KEY     = @"SYSTEM\CurrentControlSet\services\VelreVex Watchdog Service";
-    public const string APP_PARAMETERS_KEY       = @"SYSTEM\CurrentControlSet\services\VelreVex Watchdog Service\Parameters\App";
+    public const string WATCHDOG_SERVICE_KEY     = @"SYSTEM\CurrentControlSet\services\CAREpoint Watchdog Service";
+    public const string APP_PARAMETERS_KEY       = @"SYSTEM\CurrentControlSet\services\CAREpoint Watchdog Service\Parameters\App";
 
     /// <summary>
     /// Third byte of an UpdateStatus pipe message. ClientPipe.UpdateStatus compares it by its byte

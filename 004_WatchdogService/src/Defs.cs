@@ -54,8 +54,8 @@ public static class Defs
     }
 
 
-    public const string WATCHDOG_SERVICE_KEY = @"SYSTEM\CurrentControlSet\services\VelreVex Watchdog Service";
-    public const string APP_PARAMETERS_KEY = @"SYSTEM\CurrentControlSet\services\VelreVex Watchdog Service\Parameters\App";
+    public const string WATCHDOG_SERVICE_KEY = @"SYSTEM\CurrentControlSet\services\CAREpoint Watchdog Service";
+    public const string APP_PARAMETERS_KEY = @"SYSTEM\CurrentControlSet\services\CAREpoint Watchdog Service\Parameters\App";
 
     /// <summary>
     /// These ids are the registry subkey numbers: 0 means App0, 10 means App10, and so on.

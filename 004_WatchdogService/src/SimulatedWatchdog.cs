@@ -1,5 +1,6 @@
 using System.Timers;
 using System.Windows.Forms;
+using WatchdogService;
 
 
 class SimulatedWatchdog : IWatchdog

@@ -258,7 +258,7 @@ namespace WatchdogTray
         private void StartService()
         {
             // Service name must equal the one in Defs.WATCHDOG_SERVICE_KEY.
-            ServiceController serviceController = new ServiceController("VelreVex Watchdog Service");
+            ServiceController serviceController = new ServiceController("CAREpoint Watchdog Service");
 
             if (serviceController.Status != ServiceControllerStatus.Running)
             {
@@ -297,7 +297,7 @@ namespace WatchdogTray
 
         private void StopService()
         {
-            ServiceController serviceController = new ServiceController("VelreVex Watchdog Service");
+            ServiceController serviceController = new ServiceController("CAREpoint Watchdog Service");
 
             if (serviceController.Status != ServiceControllerStatus.Stopped)
             {

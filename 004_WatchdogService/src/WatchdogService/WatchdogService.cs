@@ -11,6 +11,7 @@ namespace WatchdogService
     {
         Watchdog _watchdog;
         Timer _timer;
+        readonly object _timerLock = new object();
         private System.ComponentModel.IContainer components;
         private static NLog.Logger _logger = NLog.LogManager.GetLogger("WatchdogService");
 
@@ -56,8 +57,15 @@ namespace WatchdogService
                 LogMessage("Exception caught inside Run(): " + exception.Message + " | Source: " + exception.Source + " | StackTrace: " + exception.StackTrace, NLog.LogLevel.Error);
             }
 
-            // Throws if StopWatchdog disposed the timer mid-tick, since _timer is then null.
-            _timer.Change(1000, -1);
+            // StopWatchdog disposes and nulls the timer under the same lock, so a tick that ends
+            // after it re-arms nothing.
+            lock (_timerLock)
+            {
+                if (_timer != null)
+                {
+                    _timer.Change(1000, -1);
+                }
+            }
         }
 
         protected override void OnStop()
@@ -87,10 +95,13 @@ namespace WatchdogService
         private void StopWatchdog()
         {
             LogMessage("Inside StopWatchdog()", NLog.LogLevel.Info);
-            if (_timer != null)
+            lock (_timerLock)
             {
-                _timer.Dispose();
-                _timer = null;
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
             _watchdog.Close();
         }

@@ -414,7 +414,7 @@ namespace TELRANOR.Watchdog
 
         private void LogNotRespondingApps()
         {
-            string[] appNames = _appMonitor.GetNotRespondingAppNames();
+            string[] appNames = _appMonitor.GetNotRespondingAppNames().ToArray();
             foreach (string appName in appNames)
             {
                 LogMessage(appName + " is not responding", NLog.LogLevel.Info);
