@@ -38,6 +38,40 @@ namespace GDPrinterWrapper
            IntPtr pFree=new IntPtr(void2);
            Marshal.FreeHGlobal(pFree);
         }
+        unsafe public bool LoadConfig(string configPath)
+        {
+            std.aj path = new std.aj();
+            MarshalString(configPath, &path);
+            bool result = Module1.LoadConfig(m_GDPrinter, &path);
+            Module1.DestroyString(&path);
+            return result;
+        }
+        unsafe public Array GetPrinters()
+        {
+            return Module1.GetPrinters(m_GDPrinter);
+        }
+        unsafe public void EnableInfoDlg(bool enable)
+        {
+            Module1.EnableInfoDlg(m_GDPrinter, enable);
+        }
+        unsafe public void SetPrinterLabel(string printerLabel)
+        {
+            std.aj label = new std.aj();
+            MarshalString(printerLabel, &label);
+            Module1.SetPrinterLabel(m_GDPrinter, &label);
+            Module1.DestroyString(&label);
+        }
+        unsafe public void SetFileToPrint(string fileToPrint)
+        {
+            std.aj file = new std.aj();
+            MarshalString(fileToPrint, &file);
+            Module1.SetFileToPrint(m_GDPrinter, &file);
+            Module1.DestroyString(&file);
+        }
+        unsafe public bool Print()
+        {
+            return Module1.Print(m_GDPrinter);
+        }
             #region IDisposable 
             public void Dispose()
             {
@@ -45,6 +79,15 @@ namespace GDPrinterWrapper
                 // Use SupressFinalize in case a subclass
                 // of this type implements a finalizer.
                 GC.SuppressFinalize(this);
+            }
+            unsafe protected virtual void Dispose(bool disposing)
+            {
+                // The native object is released once; later calls find it gone.
+                if (m_GDPrinter != null)
+                {
+                    Module1.DeleteGDPrinterClassInstance(m_GDPrinter);
+                    m_GDPrinter = null;
+                }
             }
             #endregion
     }
