@@ -10,7 +10,6 @@ namespace TeldeVia
     using System.Windows.Controls.Primitives;
     using System.Windows.Input;
     using System.Windows.Media.Imaging;
-    using FileLogger;
     using NAudio.Wave;
     using TeldeVia.Interfaces;
     using GDPrinterWrapper;

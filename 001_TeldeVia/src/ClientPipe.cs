@@ -254,12 +254,12 @@ namespace TeldeVia
 						// are dropped without raising an event.
 						if (msgID > _msgID || !_msgID.HasValue) // message id is increasing
 							ParseIncomingMessage((IRPMessageHeader.MsgCmd)msgCmd, msg);
-						// Consumed bytes are removed only after the checksum passes. A failed
-						// checksum still returns true, so the loop runs again over the same bytes.
-						incomingMsg.RemoveRange(0, i);
 						if (!_msgID.HasValue)
 							_msgID = msgID;
 					}
+					// The frame's bytes are removed whether or not its checksum passes, so a
+					// corrupt frame is dropped and decoding goes on with the next one.
+					incomingMsg.RemoveRange(0, i);
 					return true;
 				}
 			}

@@ -43,16 +43,16 @@ namespace TeldeVia
             body.AddRange(BitConverter.GetBytes(_time.Minute));
             body.AddRange(BitConverter.GetBytes(_time.Hour));
             body.AddRange(BitConverter.GetBytes(_time.Day));
-            body.AddRange(BitConverter.GetBytes(_time.Month));
-            body.AddRange(BitConverter.GetBytes(_time.Year));
+            body.AddRange(BitConverter.GetBytes(_time.Month - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_MONTH_INTERVAL));
+            body.AddRange(BitConverter.GetBytes(_time.Year - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_YEAR_INTERVAL));
             body.AddRange(BitConverter.GetBytes((int)_time.DayOfWeek));
-            body.AddRange(BitConverter.GetBytes(_time.DayOfYear));
+            body.AddRange(BitConverter.GetBytes(_time.DayOfYear - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_DAY_OF_YEAR_INTERVAL));
             body.AddRange(BitConverter.GetBytes(_time.IsDaylightSavingTime() == true ? 1 : 0));
             byte[] workstationNameBytes = Encoding.ASCII.GetBytes(_workstationName);
             body.AddRange(workstationNameBytes);
             body.Add((byte)0);
             body.AddRange(BitConverter.GetBytes(_requestID));
-            uint messageSum = (uint)body.Sum(x => x);
+            uint messageSum = (uint)body.Sum(x => x) + (uint)IRPMessageHeader.MsgCmd.Monitor;
 
             List<byte> frame = new List<byte>();
             frame.AddRange(BitConverter.GetBytes(_messageID));

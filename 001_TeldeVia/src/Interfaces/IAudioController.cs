@@ -35,6 +35,16 @@ namespace TeldeVia.Interfaces
         private uint _patchID;
         public uint PatchID { get { return _patchID; } set { _patchID = value; } }
     }
+    /// <summary>
+    /// Enable true shows Message in the info window, false closes it.
+    /// </summary>
+    public class InfoMessageEventArgs : EventArgs
+    {
+        private bool _enable;
+        private string _message;
+        public bool Enable { get { return _enable; } set { _enable = value; } }
+        public string Message { get { return _message; } set { _message = value; } }
+    }
     public class CallExportEventArgs : EventArgs
     {
         private bool _callIsExporting;
