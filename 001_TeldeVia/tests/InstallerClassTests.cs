@@ -8,7 +8,7 @@ namespace TeldeVia.Tests
     {
         class Installer : InstallerClass
         {
-            public void AfterInstall()
+            public void RunAfterInstall()
             {
                 OnAfterInstall(new Hashtable());
             }
@@ -23,7 +23,7 @@ namespace TeldeVia.Tests
             File.WriteAllText(Path.Combine(folder, "installer_banner.jpg"), "");
             try
             {
-                new Installer().AfterInstall();
+                new Installer().RunAfterInstall();
             }
             finally
             {
