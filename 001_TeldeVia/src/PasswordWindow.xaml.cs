@@ -56,6 +56,11 @@ namespace TeldeVia
             }
         }
 
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);

@@ -34,7 +34,7 @@ namespace TeldeVia
         }
 
         /// <summary>
-        /// Fills the fields from the configuration file.
+        /// Fills the fields from the configuration file and makes them usable until Save or Cancel.
         /// </summary>
         public void SetConfigFile()
         {
@@ -46,6 +46,7 @@ namespace TeldeVia
             DemoModeCheckBox.IsChecked = config.DemoMode;
             DemoFilesPathTextBox.Text = config.DemoFilesPath;
             NewPasswordBox.Clear();
+            IsEnabled = true;
         }
 
         private void SaveButton_Click(object sender, RoutedEventArgs e)
@@ -77,12 +78,14 @@ namespace TeldeVia
             }
 
             NewPasswordBox.Clear();
+            IsEnabled = false;
             OnSettingsEntered?.Invoke(true);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             NewPasswordBox.Clear();
+            IsEnabled = false;
             OnSettingsEntered?.Invoke(false);
         }
     }
