@@ -1,9 +1,12 @@
 // Stand-in for the Windows service control manager (the host that installs, starts, stops and sends
 // custom commands to a service). It creates the real WatchdogService, creates the service's registry
 // key as installing it would, calls OnStart with this program's arguments, then passes each input
-// line that is a number to OnCustomCommand; "stop" or the end of input runs OnStop and ends the
-// process.
+// line that is a number to OnCustomCommand; "logoff" passes a user logoff to OnSessionChange;
+// "stop" or the end of input runs OnStop, and "shutdown" (system shutdown) runs OnShutdown, and
+// either ends the process.
 using System;
+using System.Reflection;
+using System.ServiceProcess;
 using Microsoft.Win32;
 
 class ServiceControlManager : WatchdogService.WatchdogService
@@ -15,11 +18,18 @@ class ServiceControlManager : WatchdogService.WatchdogService
 
         Console.WriteLine("Starting " + service.ServiceName + "...");
         service.OnStart(args);
-        Console.WriteLine("Started. Type a custom command number, or stop.");
+        Console.WriteLine("Started. Type a custom command number, logoff, shutdown or stop.");
 
         string line;
-        while ((line = Console.ReadLine()) != null && line.Trim() != "stop")
+        while ((line = Console.ReadLine()) != null && line.Trim() != "stop" && line.Trim() != "shutdown")
         {
+            if (line.Trim() == "logoff")
+            {
+                // SessionChangeDescription has no public constructor: the control manager makes it.
+                service.OnSessionChange((SessionChangeDescription)Activator.CreateInstance(typeof(SessionChangeDescription),
+                    BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { SessionChangeReason.SessionLogoff, 1 }, null));
+                continue;
+            }
             int command;
             if (!int.TryParse(line.Trim(), out command))
             {
@@ -37,7 +47,14 @@ class ServiceControlManager : WatchdogService.WatchdogService
             }
         }
 
-        service.OnStop();
+        if (line != null && line.Trim() == "shutdown")
+        {
+            service.OnShutdown();
+        }
+        else
+        {
+            service.OnStop();
+        }
         Console.WriteLine("Stopped.");
         // The service's pipe keeps a foreground thread waiting for a tray; the host ends it.
         Environment.Exit(0);
