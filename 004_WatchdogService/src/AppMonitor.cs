@@ -211,7 +211,7 @@ class AppMonitor
             RegistryKey _rkLocalMachine = Registry.LocalMachine;
             // Each subkey is opened on its own, so the list holds only the apps that have a
             // subkey, in ascending id order.
-            _rkLocalMachine = _rkLocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\CAREpoint Watchdog Service\Parameters\App" + i.ToString());
+            _rkLocalMachine = _rkLocalMachine.OpenSubKey(Defs.APP_PARAMETERS_KEY + i.ToString());
 
             if (_rkLocalMachine != null)
             {
@@ -447,7 +447,7 @@ class AppMonitor
         int _queryFrequency = 0;
         
         RegistryKey _rkLocalMachine = Registry.LocalMachine;
-        _rkLocalMachine = _rkLocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\services\CAREpoint Watchdog Service\Parameters\App" + appId.ToString());
+        _rkLocalMachine = _rkLocalMachine.OpenSubKey(Defs.APP_PARAMETERS_KEY + appId.ToString());
 
         if (_rkLocalMachine != null)
         {
