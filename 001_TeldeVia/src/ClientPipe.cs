@@ -73,6 +73,9 @@ namespace TeldeVia
 			{
 				if (!_isConnecting)
 				{
+					// Set here as well, so a Connect that follows at once does not start a second loop
+					// on the same stream before the thread has set it.
+					_isConnecting = true;
 					if (asynchronous)
 					{
 						_connectThread = new Thread(ConnectThread);
@@ -101,15 +104,15 @@ namespace TeldeVia
 			{
 				try
 				{
-					// Each attempt waits at most one second. Timeouts and IO errors sleep another
-					// second and retry until connected or _isExiting is set.
+					// Each attempt waits at most one second. A failed attempt sleeps another second
+					// and retries until connected or _isExiting is set.
 					_pipeClient.Connect(1000);
 				}
 				catch (Exception ex)
 				{
+					Thread.Sleep(1000);
 					if (ex is TimeoutException || ex is IOException)
 					{
-						Thread.Sleep(1000);
 						if (!_pipeClient.IsConnected)
 						{
 							_logger.AddToLog("Pipe is broken!!!", LOG_LEVEL.ERROR);
@@ -153,10 +156,11 @@ namespace TeldeVia
 
 		private void ReadThread()
 		{
-			try
+			byte[] rowMsgBufer = new byte[PIPE_MSG_BLOCK_LEN];
+			while (!_isExiting) // 当程序退出时跳出循环
 			{
-				byte[] rowMsgBufer = new byte[PIPE_MSG_BLOCK_LEN];
-				while (!_isExiting) // 当程序退出时跳出循环
+				// An exception ends only this pass: a broken pipe is connected again on the next.
+				try
 				{
 					// ***
 					// 如果管道已经连接，则进行读操作
@@ -170,7 +174,7 @@ namespace TeldeVia
 						{
 							// Hands the bytes read in this call to the decoder. A frame split
 							// across reads is kept in incomingMsg until the rest arrives.
-							DecodeMessage(rowMsgBufer.Take(rowMsgLen + 1).ToArray());
+							DecodeMessage(rowMsgBufer.Take(rowMsgLen).ToArray());
 						}
 						if (_OutgoingIRPQueue.Count > 0)
 						{
@@ -186,12 +190,12 @@ namespace TeldeVia
 						Thread.Sleep(1000);
 					}
 				}
-			}
-			catch (Exception ex)
-			{
-				_logger = Logger.Instance;
-				_logger.AddToLog(ex.Message, LOG_LEVEL.ERROR);
-				_logger.AddToLog(ex.StackTrace, LOG_LEVEL.ERROR);
+				catch (Exception ex)
+				{
+					_logger = Logger.Instance;
+					_logger.AddToLog(ex.Message, LOG_LEVEL.ERROR);
+					_logger.AddToLog(ex.StackTrace, LOG_LEVEL.ERROR);
+				}
 			}
 		}
 
@@ -202,12 +206,18 @@ namespace TeldeVia
 			// call returns at once and its bytes wait in the buffer for the next decode pass.
 			if (Monitor.TryEnter(incomingMsg))
 			{
-				bool isMessageDecoded = false;
-				do
+				try
 				{
-					isMessageDecoded = MessageDecode();
-				} while (isMessageDecoded);
-				Monitor.Exit(incomingMsg);
+					bool isMessageDecoded = false;
+					do
+					{
+						isMessageDecoded = MessageDecode();
+					} while (isMessageDecoded);
+				}
+				finally
+				{
+					Monitor.Exit(incomingMsg);
+				}
 			}
 		}
 
@@ -241,25 +251,24 @@ namespace TeldeVia
 					else
 						offset = 0;
 				}
-				else if (i - IRPMessageHeader.HeaderLength - offset == msgLen + 4)
+				else if (i - IRPMessageHeader.HeaderLength - offset == msgLen + 3)
 				{
 					byte[] msg = new byte[msgLen];
 					Array.Copy(datagram.ToArray(), (long)(offset + IRPMessageHeader.HeaderLength), msg, 0L, (long)msgLen);
 					// The checksum is the last 4 bytes of the frame, read little-endian on this
 					// platform.
-					uint chkSum = BitConverter.ToUInt32(datagram.ToArray(), i - 4);
+					uint chkSum = BitConverter.ToUInt32(datagram.ToArray(), i - 3);
+					// The frame's bytes are removed whether or not its checksum passes, and before
+					// its event, so a corrupt frame or a failing handler does not stop the next one.
+					incomingMsg.RemoveRange(0, i + 1);
 					if (IsValidCheckSum(msg, msgCmd, chkSum))
 					{
-						// Messages that fail this id test are still removed from the buffer. They
-						// are dropped without raising an event.
+						// Messages that fail this id test are dropped without raising an event.
+						// Either way the id is kept, so the next frame must rise above this one.
 						if (msgID > _msgID || !_msgID.HasValue) // message id is increasing
 							ParseIncomingMessage((IRPMessageHeader.MsgCmd)msgCmd, msg);
-						if (!_msgID.HasValue)
-							_msgID = msgID;
+						_msgID = msgID;
 					}
-					// The frame's bytes are removed whether or not its checksum passes, so a
-					// corrupt frame is dropped and decoding goes on with the next one.
-					incomingMsg.RemoveRange(0, i);
 					return true;
 				}
 			}
@@ -393,14 +402,14 @@ namespace TeldeVia
 		private byte[] GenerateSineWave(double frequency, int size)
 		{
 			byte[] wave = new byte[size];
-			// Amplitude is a quarter of the byte range, 63.75.
+			// Amplitude is a quarter of the byte range, 63.75, around the 8-bit silence of 128.
 			double maxValue = 255.0 / 4;
 			// At 8000 samples per second, 800 samples last 0.1 s. A frequency of patchSampleID *
 			// 100 gives 100 Hz for patch 1, 200 Hz for patch 2, and so on.
 			int samplingRate = 8000;
 			for (int index = 0; index < size; index++)
 			{
-				wave[index] = (byte)(maxValue * Math.Sin(2 * Math.PI * index * frequency / samplingRate));
+				wave[index] = (byte)(128 + maxValue * Math.Sin(2 * Math.PI * index * frequency / samplingRate));
 			}
 			return wave;
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using NAudio.Wave;
@@ -117,11 +118,41 @@ namespace TeldeVia.Tests
         }
 
         [Fact]
-        public void AFrameWhoseIdIsNotAboveTheFirstIsDropped()
+        public void AFrameWhoseIdIsNotAboveTheLastIsDropped()
         {
-            SendAudio(801, "RADIO1", Time, new byte[10], IrpSide.FIRST_ID);
-            SendAudio(802, "RADIO1", Time, new byte[10]);
-            Assert.StartsWith("call 802", _irp.Next("call 80"));
+            uint id = _irp.NextId();
+            SendAudio(801, "RADIO1", Time, new byte[10], id);
+            SendAudio(802, "RADIO1", Time, new byte[10], id);
+            // The IRP counts again from 1: that frame is dropped, the ones after it arrive.
+            SendAudio(803, "RADIO1", Time, new byte[10], 1);
+            SendAudio(804, "RADIO1", Time, new byte[10], 2);
+            Assert.StartsWith("call 801", _irp.Next("call 80"));
+            Assert.StartsWith("call 804", _irp.Next("call 80"));
+        }
+
+        [Fact]
+        public void AFrameSplitAcrossTwoReadsArrivesWhole()
+        {
+            byte[] frame = Frames.Frame(_irp.NextId(), IRPMessageHeader.MsgCmd.AudioData, Frames.Audio(Time, "RADIO1", 1001, new byte[] { 1, 2, 3 }));
+            _irp.Send(frame.Take(30).ToArray());
+            Thread.Sleep(300);
+            _irp.Send(frame.Skip(30).ToArray());
+            Assert.StartsWith("call 1001", _irp.Next("call "));
+        }
+
+        [Fact]
+        public void AfterTheIrpDisconnectsWithAReplyPendingTheReaderConnectsAgain()
+        {
+            // Two requests in one read: the second reply waits for the next read, which ends when
+            // the IRP disconnects, so that reply is written to a broken pipe.
+            _irp.Send(Frames.Frame(_irp.NextId(), IRPMessageHeader.MsgCmd.Monitor, Frames.Body(DateTime.Now, "WS1", 1u))
+                .Concat(Frames.Frame(_irp.NextId(), IRPMessageHeader.MsgCmd.Monitor, Frames.Body(DateTime.Now, "WS1", 2u))).ToArray());
+            Assert.True(_irp.Pipe.ReadAsync(new byte[1024], 0, 1024).Wait(5000), "no reply");
+            _irp.Pipe.Disconnect();
+
+            Assert.True(Task.Run(() => _irp.Pipe.WaitForConnection()).Wait(10000), "TeldeVia did not connect again");
+            SendAudio(1101, "RADIO1", Time, new byte[10]);
+            Assert.StartsWith("call 1101", _irp.Next("call "));
         }
 
         [Fact]
