@@ -159,9 +159,12 @@ namespace TeldeVia {
 
             // workstation name:
             string workstationName = GetStringFromBuffer(message, offset);
-            // Advance past the string plus its terminating null. This assumes each character took
-            // one UTF-8 byte: "WS1" advances 4 bytes.
-            offset += workstationName.Length + 1;
+            if (workstationName == null) {
+                return null;
+            }
+            // Advance past the string's UTF-8 bytes plus its terminating null: "WS1" advances 4
+            // bytes.
+            offset += Encoding.UTF8.GetByteCount(workstationName) + 1;
 
             // buffer size:
             int whatIsIRPBufSize = Marshal.SizeOf(typeof(UInt16));
@@ -194,19 +197,21 @@ namespace TeldeVia {
             // remainingBytes is tracked alongside offset, but only offset decides rejection.
             int remainingBytes = message.Length - offset;
             for (int count = 0; count < numberOfResources; count++) {
-                // An ID that is empty or has no terminator within 64 bytes comes back as "". It
-                // still advances offset by 1, so the count of IDs stays aligned with
-                // numberOfResources.
+                // An empty ID comes back as "" and advances offset by 1. One with no terminator
+                // within 64 bytes rejects the message.
                 string resourceID = GetStringFromBuffer(message, offset);
+                if (resourceID == null) {
+                    return null;
+                }
                 resourceIDList.Add(resourceID);
-                offset += resourceID.Length + 1;
+                offset += Encoding.UTF8.GetByteCount(resourceID) + 1;
                 // offset may equal message.Length after the final ID. It is rejected only once it
                 // goes past the end.
                 if (offset > message.Length) {
                     success = false;
                     return null;
                 }
-                remainingBytes -= resourceID.Length + 1;
+                remainingBytes -= Encoding.UTF8.GetByteCount(resourceID) + 1;
             }
 
             success = true;
@@ -244,11 +249,17 @@ namespace TeldeVia {
 
             // workstation name:
             string workstationName = GetStringFromBuffer(message, offset);
-            offset += workstationName.Length + 1;
+            if (workstationName == null) {
+                return null;
+            }
+            offset += Encoding.UTF8.GetByteCount(workstationName) + 1;
 
             // resource ID:
             string resourceID = GetStringFromBuffer(message, offset);
-            offset += resourceID.Length + 1;
+            if (resourceID == null) {
+                return null;
+            }
+            offset += Encoding.UTF8.GetByteCount(resourceID) + 1;
 
             // current active patch ID:
             int IRPRIDLen = Marshal.SizeOf(typeof(UInt32));
@@ -316,7 +327,10 @@ namespace TeldeVia {
 
             // workstation name:
             string workstationName = GetStringFromBuffer(message, offset);
-            offset += workstationName.Length + 1;
+            if (workstationName == null) {
+                return null;
+            }
+            offset += Encoding.UTF8.GetByteCount(workstationName) + 1;
 
             // current active patch ID:
             int IRPCAPIDLen = Marshal.SizeOf(typeof(UInt32));
@@ -357,9 +371,12 @@ namespace TeldeVia {
 
             // workstation name:
             string workstationName = GetStringFromBuffer(message, offset);
+            if (workstationName == null) {
+                return null;
+            }
             // Exit and reset payloads carry only time and name, so any trailing bytes are accepted
             // and ignored.
-            offset += workstationName.Length + 1;
+            offset += Encoding.UTF8.GetByteCount(workstationName) + 1;
 
             success = true;
 
@@ -390,7 +407,10 @@ namespace TeldeVia {
 
             // workstation name:
             string workstationName = GetStringFromBuffer(message, offset);
-            offset += workstationName.Length + 1;
+            if (workstationName == null) {
+                return null;
+            }
+            offset += Encoding.UTF8.GetByteCount(workstationName) + 1;
 
             // request id:
             int lenRequestId = Marshal.SizeOf(typeof(UInt32));
@@ -429,7 +449,10 @@ namespace TeldeVia {
 
             // workstation name:
             string workstationName = GetStringFromBuffer(message, offset);
-            offset += workstationName.Length + 1;
+            if (workstationName == null) {
+                return null;
+            }
+            offset += Encoding.UTF8.GetByteCount(workstationName) + 1;
 
             success = true;
 
@@ -468,22 +491,22 @@ namespace TeldeVia {
 
             Encoding enc = System.Text.Encoding.UTF8;
 
-            // Index equal to buffer.Length is allowed. It decodes zero bytes and so returns "".
+            // Index equal to buffer.Length is allowed. It decodes zero bytes, finds no terminator
+            // and so returns null.
             if (index < 0 || index > buffer.Length) {
                 return workstationName;
             }
 
             // Decodes at most 64 bytes from index. A string with no null within that window is
-            // treated as invalid.
+            // invalid and comes back as null, which its callers reject.
             workstationName = enc.GetString(buffer, index, Math.Max(0,Math.Min(buffer.Length - index,64)));
             endOfString = workstationName.IndexOf('\0');
 
-            // Because the test is > 0, a null at position 0 also returns "", so an empty string
-            // and a missing terminator look the same to callers.
-            if (endOfString > 0) {
+            // A null at position 0 gives the empty string.
+            if (endOfString >= 0) {
                 workstationName = workstationName.Remove(endOfString);
             } else {
-                workstationName = "";
+                workstationName = null;
             }
             return workstationName;
         }

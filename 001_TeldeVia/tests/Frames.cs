@@ -35,7 +35,7 @@ namespace TeldeVia.Tests
             {
                 if (field is string)
                 {
-                    body.AddRange(Encoding.ASCII.GetBytes((string)field));
+                    body.AddRange(Encoding.UTF8.GetBytes((string)field));
                     body.Add(0);
                 }
                 else if (field is ushort)

@@ -44,8 +44,22 @@ namespace TeldeVia.Tests
             Assert.NotNull(IRPMessage.IsValidAudioDataMessage(audio, out success));
             Assert.Null(IRPMessage.IsValidAudioDataMessage(audio.Take(audio.Length - 1).ToArray(), out success));
             Assert.Null(IRPMessage.IsValidMonitorMessage(Frames.Body(Time, "WS1", new byte[3]), out success));
+        }
 
-            Assert.Equal("", IRPMessage.GetStringFromBuffer(Enumerable.Repeat((byte)'A', 80).ToArray(), 0));
+        [Fact]
+        public void NamesAreCountedInBytesAndMustEndWithinTheirWindow()
+        {
+            bool success;
+            IRPConfigurationDataMessage config = IRPMessage.IsValidConfigurationDataMessage(Frames.Body(Time, "WS1", (ushort)20, (ushort)7, (ushort)2, "Funk-\u00C4", "RADIO2"), out success);
+            Assert.Equal(new[] { "Funk-\u00C4", "RADIO2" }, config.ResourceIDList);
+
+            IRPAudioDataMessage audio = IRPMessage.IsValidAudioDataMessage(Frames.Body(Time, "B\u00FCro", "RADIO1", 3u, 2u, new byte[] { 7, 8 }), out success);
+            Assert.Equal("B\u00FCro", audio.WorkstationName);
+            Assert.Equal(3u, audio.CurrentActivePatchID);
+            Assert.Equal(new byte[] { 7, 8 }, audio.AudioData);
+
+            Assert.Null(IRPMessage.IsValidEndOfCallMessage(Frames.Body(Time, new string('A', 70), 5u), out success));
+            Assert.False(success);
         }
     }
 }
