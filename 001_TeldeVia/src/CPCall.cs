@@ -113,7 +113,7 @@ namespace TeldeVia
             get
             {
                 if (_audioStream == null)
-                    _audioStream = new RawSourceWaveStream(_CPWaveStream, _waveFormat);
+                    _audioStream = new RawSourceWaveStream(CPWaveStream, _waveFormat);
                 return _audioStream;
             }
             protected set
@@ -136,15 +136,18 @@ namespace TeldeVia
         public void AddDemoAudioData(string audioFile)
         {
             CPWaveStream.Position = offset;
-            Stream audioStream = new WaveFileReader(audioFile);
-            byte[] bytes = new byte[audioStream.Length];
-            int read = audioStream.Read(bytes, 0, bytes.Length);
-            CPWaveStream.Write(bytes, 0, read);
+            int read;
+            using (Stream audioStream = new WaveFileReader(audioFile))
+            {
+                byte[] bytes = new byte[audioStream.Length];
+                read = audioStream.Read(bytes, 0, bytes.Length);
+                CPWaveStream.Write(bytes, 0, read);
+            }
             offset = CPWaveStream.Length;
 
             _audioStream = new RawSourceWaveStream(CPWaveStream, _waveFormat);
 
-            double calllenght = this.AudioStream.Length / 8000;
+            double calllenght = (double)read / 8000;
             StopTime = StopTime.AddSeconds(calllenght);
         }
 
@@ -157,7 +160,8 @@ namespace TeldeVia
             clone.LastAudioPacketTime = this.LastAudioPacketTime;
 
             clone._CPWaveStream = new MemoryStream(512);
-            this._CPWaveStream.WriteTo(clone._CPWaveStream);
+            this.CPWaveStream.WriteTo(clone._CPWaveStream);
+            clone.offset = this.offset;
             clone.AudioStream = new RawSourceWaveStream(clone._CPWaveStream, _waveFormat);
 
             return clone;

@@ -38,11 +38,17 @@ namespace TeldeVia
             DateTime logtime;
             if (timeString.Length == 3)
             {
-                if (int.TryParse(timeString[0], out time1) && int.TryParse(timeString[1], out time2) && int.TryParse(timeString[2], out time3))
+                if (int.TryParse(timeString[0], out time1) && int.TryParse(timeString[1], out time2) && int.TryParse(timeString[2], out time3)
+                    && time1 >= 0 && time1 < 24 && time2 >= 0 && time2 < 60 && time3 >= 0 && time3 < 60)
                 {
                     logtime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, time1, time2, time3);
                     this.StartTime = logtime;
                     this.StopTime = logtime;
+                }
+                else
+                {
+                    // Not a time of day: the file is not a demo call.
+                    return;
                 }
             }
             else
