@@ -32,7 +32,7 @@ namespace TeldeVia
                         return titleAttribute.Title;
                     }
                 }
-                return Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().CodeBase);
+                return Path.GetFileNameWithoutExtension(Assembly.GetCallingAssembly().CodeBase);
             }
         }
 

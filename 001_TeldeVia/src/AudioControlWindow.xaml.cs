@@ -4,6 +4,7 @@ namespace TeldeVia
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
@@ -127,7 +128,7 @@ namespace TeldeVia
             // as "Normal". A speed with no matching label gives IndexOf -1, which clears the
             // selection.
             if (_controller.AudioSpeed != 1.0)
-                this.SpeedList.SelectedIndex = itemList.IndexOf(_controller.AudioSpeed + "x");
+                this.SpeedList.SelectedIndex = itemList.IndexOf(_controller.AudioSpeed.ToString(CultureInfo.InvariantCulture) + "x");
             else
                 this.SpeedList.SelectedIndex = itemList.IndexOf("Normal");
         }
@@ -544,9 +545,10 @@ namespace TeldeVia
             // Open window
             if (show)
             {
-                // Already visible, just set focus
+                // Already visible: show the new text and set focus
                 if (this._infoWindow != null)
                 {
+                    this._infoWindow.SetInfoText(infoText);
                     this._infoWindow.Activate();
                 }
                 else
@@ -717,14 +719,14 @@ namespace TeldeVia
             // first call.
             if (_controller == null) return;
 
-            // The label comes from SelectedItem.Content through the binding. "Normal" maps to 1.0;
-            // any other label has its trailing "x" removed before parsing, so "1.25x" becomes 1.25
-            // and "2x" becomes 2.
-            if (this.SpeedTextBlock == null || this.SpeedTextBlock.Text == "Normal")
+            // The label comes from SelectedItem.Content through the binding. "Normal", or no label
+            // when the selection is cleared, maps to 1.0; any other label has its trailing "x"
+            // removed before parsing, whatever the culture, so "1.25x" becomes 1.25 and "2x" becomes 2.
+            if (string.IsNullOrEmpty(this.SpeedTextBlock?.Text) || this.SpeedTextBlock.Text == "Normal")
                 _controller.AudioSpeed = 1.0f;
             else
             {
-                float newSpeed = float.Parse(this.SpeedTextBlock?.Text.Replace("x", ""));
+                float newSpeed = float.Parse(this.SpeedTextBlock?.Text.Replace("x", ""), CultureInfo.InvariantCulture);
                 _controller.AudioSpeed = newSpeed;
 
             }

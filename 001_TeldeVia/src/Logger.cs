@@ -98,10 +98,13 @@ namespace TeldeVia
                     
                 }
                 // Each line is prefixed with the local date and time. The writer is closed before
-                // the size check so FileInfo sees the flushed length and the file can be moved.
-                streamWriter.WriteLine(GetLogHeader() + data);
-                streamWriter.Flush();
-                streamWriter.Close();
+                // the size check so FileInfo sees the flushed length and the file can be moved, and
+                // also when the write fails, so the file is not left open.
+                using (streamWriter)
+                {
+                    streamWriter.WriteLine(GetLogHeader() + data);
+                    streamWriter.Flush();
+                }
                 FileInfo logFile = new FileInfo(fullPath);
                 // Rotation happens after the write, so one rotated file can exceed the limit by
                 // the size of its last line.
