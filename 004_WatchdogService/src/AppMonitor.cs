@@ -235,6 +235,7 @@ class AppMonitor
                 _app._startState = (string)_rkLocalMachine.GetValue("StartState", "");
 
                 _apps.Add(_app);  
+                _rkLocalMachine.Close();
             }
         }
     }
@@ -452,6 +453,7 @@ class AppMonitor
         if (_rkLocalMachine != null)
         {
             _queryFrequency = (int)_rkLocalMachine.GetValue("QueryFrequency", 0);
+            _rkLocalMachine.Close();
         }
 
         return _queryFrequency;

@@ -37,7 +37,11 @@ class ServerPipe
     {
         if (!_waitingForConnection)
         {
+            // Set before the thread starts, so a Send right after this starts no second thread.
+            _waitingForConnection = true;
             Thread _thread = new Thread(new ThreadStart(WaitForConnectionThread));
+            // A background thread: waiting for a tray does not keep the process alive.
+            _thread.IsBackground = true;
             _thread.Start();
         }
     }
@@ -45,8 +49,7 @@ class ServerPipe
 
     void WaitForConnectionThread()
     {
-        // The flag is set only inside the thread. Two quick calls to WaitForConnection can both
-        // start a thread before it is set.
+        // Also set by WaitForConnection before it starts the thread.
         _waitingForConnection = true;
 
         while (true)
@@ -84,26 +87,30 @@ class ServerPipe
     {
         if (_pipeServer.IsConnected)
         {
-            // Write can throw if the client disconnects between the IsConnected check and the
-            // write.
-            _pipeServer.Write(message.GetMessageBuffer(), 0, 3);
-            return true;
-        }
-        else
-        {
-            if (queueMessageIfBusy)
+            try
             {
-                lock (_pipeMessageQueue)
-                {
-                    // Because the check is "> 10", up to 11 messages are kept. Past that, the
-                    // oldest is discarded.
-                    if (_pipeMessageQueue.Count > MAX_MESSAGES_TO_QUE_COUNT)
-                    {
-                        _pipeMessageQueue.Dequeue();
-                    }
+                _pipeServer.Write(message.GetMessageBuffer(), 0, 3);
+                return true;
+            }
+            catch (IOException)
+            {
+                // The client left after the IsConnected check: the message is handled below like
+                // one sent while no client is connected.
+            }
+        }
 
-                    _pipeMessageQueue.Enqueue(message);
+        if (queueMessageIfBusy)
+        {
+            lock (_pipeMessageQueue)
+            {
+                // Because the check is "> 10", up to 11 messages are kept. Past that, the
+                // oldest is discarded.
+                if (_pipeMessageQueue.Count > MAX_MESSAGES_TO_QUE_COUNT)
+                {
+                    _pipeMessageQueue.Dequeue();
                 }
+
+                _pipeMessageQueue.Enqueue(message);
             }
         }
 

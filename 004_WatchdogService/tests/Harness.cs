@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Reflection;
@@ -25,12 +26,18 @@ namespace WatchdogService.Tests
         NamedPipeClientStream _tray;
         readonly BlockingCollection<string> _received = new BlockingCollection<string>();
 
+        /// <summary>
+        /// The reboot and shutdown commands run this script, which writes its arguments to this file.
+        /// </summary>
+        public static readonly string ShutdownCalls = Path.Combine(Path.GetTempPath(), "watchdog-tests-bin", "shutdown.calls");
+
         static Harness()
         {
-            // Safety net: a reboot or shutdown command that got through would find this script.
-            string bin = Path.Combine(Path.GetTempPath(), "watchdog-tests-bin");
+            string bin = Path.GetDirectoryName(ShutdownCalls);
             Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "shutdown"), "#!/bin/sh\necho \"$@\" >> " + bin + "/shutdown.calls\n");
+            File.WriteAllText(Path.Combine(bin, "shutdown"), "#!/bin/sh\necho \"$@\" >> " + ShutdownCalls + "\n");
+            // A PATH entry that is not executable is passed over for the next one.
+            Process.Start("chmod", "+x " + Path.Combine(bin, "shutdown")).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
@@ -82,6 +89,11 @@ namespace WatchdogService.Tests
                 {
                 }
             }) { IsBackground = true }.Start();
+        }
+
+        public void DisconnectTray()
+        {
+            _tray.Dispose();
         }
 
         public void Ticks(int count)

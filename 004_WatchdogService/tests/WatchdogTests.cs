@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -29,15 +30,32 @@ namespace WatchdogService.Tests
                 harness.Watchdog = (Watchdog)typeof(WatchdogService).GetField("_watchdog", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
                 harness.ConnectTray();
 
+                Assert.True(service.CanShutdown);
                 service.Start("disableHardwareWatchdog");
                 Thread.Sleep(5500);
                 service.StopService();
 
                 Assert.Contains("[3,0,0]", harness.Sent());
-                Thread.Sleep(1500);
+                Thread.Sleep(2000);
                 Assert.Empty(harness.Sent());
                 string log = Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*Watchdog.log", SearchOption.AllDirectories).Single();
                 Assert.Contains("Watchdog started.", File.ReadAllText(log));
+            }
+        }
+
+        [Fact]
+        public void TheProcessEndsWhenItsServiceEndsWithNoTrayConnected()
+        {
+            // Under Mono, outside mono-service, ServiceBase.Run returns at once: Main ends.
+            using (Process service = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WatchdogService.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                bool exited = service.WaitForExit(10000);
+                if (!exited)
+                {
+                    service.Kill();
+                }
+                Assert.True(exited, "the service's process did not end");
+                Assert.Equal(0, service.ExitCode);
             }
         }
 
@@ -112,6 +130,27 @@ namespace WatchdogService.Tests
                 Assert.Equal(new[] { "[1,0,0]" }, harness.Sent(false));
                 harness.Ticks(3);
                 Assert.Empty(harness.Sent(false));
+
+                // The app starts again, which aborts the reboot; when it stops answering again,
+                // the dialog comes again.
+                harness.Watchdog.OnCustomMsg(Harness.START);
+                harness.Ticks(1);
+                harness.Ticks(3);
+                Assert.Equal(new[] { "[5,0,0]", "[1,0,0]" }, harness.Sent(false));
+            }
+        }
+
+        [Fact]
+        public void AMessageToATrayThatLeftWaitsForTheNextTray()
+        {
+            using (Harness harness = new Harness())
+            {
+                harness.Start();
+                harness.DisconnectTray();
+                harness.Watchdog.OnCustomMsg(Harness.START);
+                harness.ConnectTray();
+                Thread.Sleep(2000);
+                Assert.Equal(new[] { "[5,0,0]" }, harness.Sent());
             }
         }
 
@@ -188,11 +227,13 @@ namespace WatchdogService.Tests
                     key.SetValue("Last Reboot Time", DateTime.Now.AddDays(-1).ToString());
                 }
                 harness.Start();
+                File.Delete(Harness.ShutdownCalls);
                 // Stopping the Firebird service needs the Windows control manager, which is not
-                // here, so the reboot command itself is never reached.
-                Record.Exception(() => harness.Watchdog.OnCustomMsg(251));
+                // here: that step fails and the reboot command still runs.
+                harness.Watchdog.OnCustomMsg(251);
 
                 Assert.Contains("[4,0,0]", harness.Sent());
+                Assert.Equal("/r /t 10\n", File.ReadAllText(Harness.ShutdownCalls));
                 using (RegistryKey key = Harness.ServiceKey())
                 {
                     Assert.Equal(3, key.GetValue("Reboot Count"));
@@ -209,7 +250,7 @@ namespace WatchdogService.Tests
                     key.SetValue("Last Reboot Time", DateTime.Now.AddDays(-8).ToString());
                 }
                 harness.Start();
-                Record.Exception(() => harness.Watchdog.OnCustomMsg(251));
+                harness.Watchdog.OnCustomMsg(251);
                 using (RegistryKey key = Harness.ServiceKey())
                 {
                     Assert.Equal(1, key.GetValue("Reboot Count"));

@@ -2,8 +2,8 @@
 // custom commands to a service). It creates the real WatchdogService, creates the service's registry
 // key as installing it would, calls OnStart with this program's arguments, then passes each input
 // line that is a number to OnCustomCommand; "logoff" passes a user logoff to OnSessionChange;
-// "stop" or the end of input runs OnStop, and "shutdown" (system shutdown) runs OnShutdown, and
-// either ends the process.
+// "stop" or the end of input runs OnStop, and "shutdown" (system shutdown) runs OnShutdown when the
+// service accepts it (CanShutdown), and either ends the process.
 using System;
 using System.Reflection;
 using System.ServiceProcess;
@@ -49,14 +49,16 @@ class ServiceControlManager : WatchdogService.WatchdogService
 
         if (line != null && line.Trim() == "shutdown")
         {
-            service.OnShutdown();
+            // The control manager tells only a service that accepts it of a system shutdown.
+            if (service.CanShutdown)
+            {
+                service.OnShutdown();
+            }
         }
         else
         {
             service.OnStop();
         }
         Console.WriteLine("Stopped.");
-        // The service's pipe keeps a foreground thread waiting for a tray; the host ends it.
-        Environment.Exit(0);
     }
 }

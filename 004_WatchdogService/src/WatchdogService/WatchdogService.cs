@@ -21,6 +21,8 @@ namespace WatchdogService
             _watchdog = new Watchdog();
             this.AutoLog = false;
             this.CanHandleSessionChangeEvent = true;
+            // Without it the control manager does not call OnShutdown at a system shutdown.
+            this.CanShutdown = true;
         }
 
         protected override void OnStart(string[] args)

@@ -234,6 +234,7 @@ namespace TELRANOR.Watchdog
             if (key != null)
             {
                 key.SetValue("Last Reboot Time", _lastRebootTime.ToString(), Microsoft.Win32.RegistryValueKind.String);
+                key.Close();
             }
         }
 
@@ -270,6 +271,7 @@ namespace TELRANOR.Watchdog
             if (key != null)
             {
                 key.SetValue("Reboot Count", _rebootCount, Microsoft.Win32.RegistryValueKind.DWord);
+                key.Close();
             }
         }
 
@@ -309,6 +311,7 @@ namespace TELRANOR.Watchdog
                 {
                     key.SetValue("ShutdownCarepointMsg", 253, Microsoft.Win32.RegistryValueKind.DWord);
                 }
+                key.Close();
             }
         }
 
@@ -341,6 +344,8 @@ namespace TELRANOR.Watchdog
                     LogMessage("All apps are responding now - aborting reboot.", NLog.LogLevel.Info);
                     _delayRebootCouter = 0;
                     _isShutdownInitialized = false;
+                    // The next app that stops responding gets the dialog again.
+                    _isShutDownDialogDisplayed = false;
                 }
             }
             if (_timer % ALIVE_BROADCAST_INTERVAL_IN_SECONDS == 0)
@@ -442,7 +447,8 @@ namespace TELRANOR.Watchdog
         {
             // Petting here gives the user a full hardware timeout to answer the dialog.
             PetWatchdogTimer();
-            // The flag keeps repeated ticks from resending the dialog until DelayReboot clears it.
+            // The flag keeps repeated ticks from resending the dialog until DelayReboot, or an
+            // aborted reboot, clears it.
             if (!_isShutDownDialogDisplayed)
             {
                 LogMessage("Displaying ShutDown dialog.", NLog.LogLevel.Info);
@@ -487,6 +493,7 @@ namespace TELRANOR.Watchdog
                 _resetCarepointMsg = (int)key.GetValue("ResetCarepointMsg", -1);
                 _resetNowMsg = (int)key.GetValue("ResetNowMsg", -1);
                 _shutdownCarepointMsg = (int)key.GetValue("ShutdownCarepointMsg", -1);
+                key.Close();
             }
         }
 
@@ -502,6 +509,7 @@ namespace TELRANOR.Watchdog
                 _lastRebootTime = System.DateTime.Parse(lastRebootTime);
                 _rebootCount = (int)key.GetValue("Reboot Count", 0);
                 LogMessage("Reboot count during last week: " + _rebootCount.ToString() + ".", NLog.LogLevel.Info);
+                key.Close();
             }
         }
 
@@ -634,14 +642,23 @@ namespace TELRANOR.Watchdog
         {
             LogMessage("Stopping Firebird Service", NLog.LogLevel.Info);
 
-            System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController("FirebirdGuardianDefaultInstance");
             // Waits at most three seconds; the reboot command is issued whether or not the service
-            // has stopped.
-            if (service.Status == System.ServiceProcess.ServiceControllerStatus.Running)
+            // has stopped, is missing or cannot be stopped.
+            try
             {
-                TimeSpan tsTimeout = TimeSpan.FromSeconds(3);
-                service.Stop();
-                service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, tsTimeout);
+                using (System.ServiceProcess.ServiceController service = new System.ServiceProcess.ServiceController("FirebirdGuardianDefaultInstance"))
+                {
+                    if (service.Status == System.ServiceProcess.ServiceControllerStatus.Running)
+                    {
+                        TimeSpan tsTimeout = TimeSpan.FromSeconds(3);
+                        service.Stop();
+                        service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, tsTimeout);
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                LogMessage("Error stopping Firebird Service (" + exception.Message + ").", NLog.LogLevel.Error);
             }
         }
 
