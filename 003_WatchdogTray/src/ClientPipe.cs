@@ -64,10 +64,11 @@ class ClientPipe
     //
     void Connect(bool asynchronous)
     {
-        // Guards against a second connect loop while one is running. The flag is a plain bool set
-        // inside the loop, so two threads can still pass this check together.
+        // Guards against a second connect loop while one is running. The flag is set here, before
+        // the loop's thread starts, so a Connect right after this one starts no second loop.
         if (!_isConnecting)
         {
+            _isConnecting = true;
             if (asynchronous)
             {
                 _connectThread = new Thread(ConnectThread);
@@ -86,7 +87,7 @@ class ClientPipe
     void ConnectThread()
     {
         // Keeps retrying until connected or until Close sets _isExiting. Timeouts and IO errors
-        // mean the server is not listening yet; any other exception ends the thread.
+        // mean the server is not listening yet; every failed attempt waits and is retried.
         _isConnecting = true;
 
         while (!_isExiting)
@@ -98,19 +99,12 @@ class ClientPipe
                 _pipeClient.Connect(1000);
                 break;
             }
-            catch (System.Exception x)
+            catch (System.Exception)
             {
                 //
-                // Server may not yet be started
+                // Server may not yet be started, or the attempt failed otherwise: try again
                 // 
-                if( (x is TimeoutException) || (x is System.IO.IOException) )
-                {
-                    Thread.Sleep(1000);
-                }
-                else
-                {
-                    throw;
-                }
+                Thread.Sleep(1000);
             }
         }
 
@@ -147,12 +141,24 @@ class ClientPipe
             {
                 if( _pipeClient.IsConnected )
                 {
-                    // A read can return fewer than three bytes. A short read is still decoded,
-                    // using leftover bytes from the previous message. A read of 0 means the server
-                    // closed the pipe, and the loop then sees IsConnected false and reconnects.
-                    if( _pipeClient.Read(message, 0, 3) > 0 )
+                    // A read can return fewer than three bytes: the rest is read before the
+                    // message is decoded. A read of 0 means the server closed the pipe. A client
+                    // stream connects only once, so a new one is made, which the loop connects.
+                    int length = 0, read;
+                    do
+                    {
+                        read = _pipeClient.Read(message, length, 3 - length);
+                        length += read;
+                    } while( read > 0 && length < 3 );
+
+                    if( read > 0 )
                     {
                         DecodeMessage(message);
+                    }
+                    else
+                    {
+                        _pipeClient.Dispose();
+                        _pipeClient = new NamedPipeClientStream(".", "serviceToTrayPipe", PipeDirection.In, PipeOptions.Asynchronous);
                     }
                 }
                 else
@@ -165,7 +171,12 @@ class ClientPipe
             }
             catch
             {
-                // Any read error is rethrown on a background thread and ends the process.
+                // Close ends a blocked read with an error, which then just ends this thread. Any
+                // other read error is rethrown on a background thread and ends the process.
+                if( _isExiting )
+                {
+                    return;
+                }
                 throw;              // crash and burn
             }
         }

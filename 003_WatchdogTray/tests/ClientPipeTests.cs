@@ -26,7 +26,7 @@ namespace WatchdogTray.Tests
             Tray.StartReceiving();
             Thread.Sleep(1500);
 
-            // Left open: the tray's reader would otherwise spin on the closed pipe until the test
+            // Left open: the tray's reader would otherwise try to connect again until the test
             // process ends.
             Service = new NamedPipeServerStream("serviceToTrayPipe", PipeDirection.Out);
             ConnectedAfterServiceAppeared = Task.Run(() => Service.WaitForConnection()).Wait(10000);
@@ -76,6 +76,15 @@ namespace WatchdogTray.Tests
             }
             _connection.Send((byte)Defs.PipeMsgType.UpdateStatus, (byte)appId, (byte)Defs.MsgType.Reserved1);
             Assert.Equal(Defs.StatusCodes.Undefined, _connection.NextStatus());
+        }
+
+        [Fact]
+        public void AfterTheServiceRestartsTheTrayConnectsAgain()
+        {
+            _connection.Service.Disconnect();
+            Assert.True(Task.Run(() => _connection.Service.WaitForConnection()).Wait(10000), "the tray did not connect again");
+            _connection.Send((byte)Defs.PipeMsgType.UpdateStatus, Defs.HOST_APP_ID, (byte)Defs.MsgType.AcknowledgeAndBusy);
+            Assert.Equal(Defs.StatusCodes.HostAcknowledgedAndBusy, _connection.NextStatus());
         }
 
         [Fact]

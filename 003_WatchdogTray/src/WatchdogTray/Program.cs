@@ -34,9 +34,10 @@ namespace WatchdogTray
             catch
             {
                 // Kept in a static field so the mutex stays referenced, and the name stays held,
-                // for the whole run.
-                _mutex = new Mutex(true ,"WatchdogMutex");
-                return false;
+                // for the whole run. Another instance may have created it since the open failed.
+                bool createdNew;
+                _mutex = new Mutex(true ,"WatchdogMutex", out createdNew);
+                return !createdNew;
             }
 
             return true;
