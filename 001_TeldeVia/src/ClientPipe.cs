@@ -176,6 +176,13 @@ namespace TeldeVia
 							// across reads is kept in incomingMsg until the rest arrives.
 							DecodeMessage(rowMsgBufer.Take(rowMsgLen).ToArray());
 						}
+						else
+						{
+							// 0: the server closed the pipe. A client stream connects only once,
+							// so a new one is made, which the next pass connects.
+							_pipeClient.Dispose();
+							_pipeClient = new NamedPipeClientStream(".", "TeldeVia", PipeDirection.InOut, PipeOptions.Asynchronous);
+						}
 						if (_OutgoingIRPQueue.Count > 0)
 						{
 							byte[] data = _OutgoingIRPQueue.Dequeue();
