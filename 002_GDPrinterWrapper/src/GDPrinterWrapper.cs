@@ -14,63 +14,62 @@ namespace GDPrinterWrapper
         }
         unsafe public static GDPrinterClassWrapper CreateGDPrinter()
         {
-          return  new GDPrinterClassWrapper((CGDPrinter*)Module1.CreateGDPrinterClassInstance());
+          return  new GDPrinterClassWrapper((CGDPrinter*)GDPrinterNative.CreateGDPrinterClassInstance());
         }
-        unsafe public void MarshalString(string s, std.aj* os)
+        unsafe public void MarshalString(string s, std.basic_string* os)
         {
-             sbyte* void2, void3;
+             sbyte* start, end;
             IntPtr ptr=Marshal.StringToHGlobalAnsi(s);
 
-          void2 = (sbyte*)ptr.ToPointer();
-              void3 = void2;
+          start = (sbyte*)ptr.ToPointer();
+              end = start;
             // The ANSI copy always ends in a zero byte, so the scan stops there. An embedded '\0'
             // in s ends it early.
-            while(*void3!=0)
+            while(*end!=0)
             {
-                void3++;
+                end++;
             }          
             // Byte count without the trailing zero byte, so "abc" gives 3.
-            int len = (int) (void3 - void2);          
-            Module1.yk(os, void2, (uint) len);
+            int len = (int) (end - start);          
+            GDPrinterNative.AssignString(os, start, (uint) len);
 
            // This buffer lives on the unmanaged heap, and the garbage collector never reclaims it,
            // so it is freed once the copy has been passed on.
-           IntPtr pFree=new IntPtr(void2);
-           Marshal.FreeHGlobal(pFree);
+           Marshal.FreeHGlobal(ptr);
         }
         unsafe public bool LoadConfig(string configPath)
         {
-            std.aj path = new std.aj();
+            std.basic_string path = new std.basic_string();
             MarshalString(configPath, &path);
-            bool result = Module1.LoadConfig(m_GDPrinter, &path);
-            Module1.DestroyString(&path);
+            bool result = GDPrinterNative.LoadConfig(m_GDPrinter, &path);
+            GDPrinterNative.DestroyString(&path);
             return result;
         }
         unsafe public Array GetPrinters()
         {
-            return Module1.GetPrinters(m_GDPrinter);
+            return GDPrinterNative.GetPrinters(m_GDPrinter);
         }
         unsafe public void EnableInfoDlg(bool enable)
         {
-            Module1.EnableInfoDlg(m_GDPrinter, enable);
+            GDPrinterNative.EnableInfoDlg(m_GDPrinter, enable);
         }
         unsafe public void SetPrinterLabel(string printerLabel)
         {
-            std.aj label = new std.aj();
+            std.basic_string label = new std.basic_string();
             MarshalString(printerLabel, &label);
-            Module1.SetPrinterLabel(m_GDPrinter, &label);
-            Module1.DestroyString(&label);
+            GDPrinterNative.SetPrinterLabel(m_GDPrinter, &label);
+            GDPrinterNative.DestroyString(&label);
         }
         unsafe public void SetFileToPrint(string fileToPrint)
         {
-            std.aj file = new std.aj();
+            std.basic_string file = new std.basic_string();
             MarshalString(fileToPrint, &file);
-            Module1.SetFileToPrint(m_GDPrinter, &file);
-            Module1.DestroyString(&file);
+            GDPrinterNative.SetFileToPrint(m_GDPrinter, &file);
+            GDPrinterNative.DestroyString(&file);
         }
         unsafe public bool Print()
         {
-            return Module1.Print(m_GDPrinter);
+            return GDPrinterNative.Print(m_GDPrinter);
         }
             #region IDisposable 
             public void Dispose()
@@ -85,7 +84,7 @@ namespace GDPrinterWrapper
                 // The native object is released once; later calls find it gone.
                 if (m_GDPrinter != null)
                 {
-                    Module1.DeleteGDPrinterClassInstance(m_GDPrinter);
+                    GDPrinterNative.DeleteGDPrinterClassInstance(m_GDPrinter);
                     m_GDPrinter = null;
                 }
             }

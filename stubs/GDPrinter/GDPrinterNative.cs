@@ -1,8 +1,9 @@
 // Stand-in for the native GD printer library behind GDPrinterWrapper (the C++ class CGDPrinter and
-// the functions that reach it, Module1) and for the C++ runtime's std::string (std.aj); compiled into
-// the wrapper assembly. LoadConfig reads the printer list from an XML file (format in README.md),
-// GetPrinters returns it, and Print copies the file to print into the print path folder of the
-// printer with the label set; an unknown label or a missing file fails with a line on stderr.
+// the functions that reach it, GDPrinterNative) and for the C++ runtime's std::string
+// (std.basic_string); compiled into the wrapper assembly. LoadConfig reads the printer list from an
+// XML file (format in README.md), GetPrinters returns it, and Print copies the file to print into the
+// print path folder of the printer with the label set; an unknown label or a missing file fails with
+// a line on stderr.
 using System;
 using System.Globalization;
 using System.IO;
@@ -16,7 +17,7 @@ namespace std
     /// <summary>
     /// std::string: its bytes on the unmanaged heap.
     /// </summary>
-    public unsafe struct aj
+    public unsafe struct basic_string
     {
         internal sbyte* _chars;
         internal uint _length;
@@ -36,7 +37,7 @@ public struct CGDPrinter
     internal IntPtr _state;
 }
 
-internal static unsafe class Module1
+internal static unsafe class GDPrinterNative
 {
     sealed class State
     {
@@ -67,7 +68,7 @@ internal static unsafe class Module1
     /// <summary>
     /// std::string::assign(chars, count).
     /// </summary>
-    internal static void yk(std.aj* s, sbyte* chars, uint count)
+    internal static void AssignString(std.basic_string* s, sbyte* chars, uint count)
     {
         DestroyString(s);
         s->_chars = (sbyte*)Marshal.AllocHGlobal((int)count + 1);
@@ -76,7 +77,7 @@ internal static unsafe class Module1
         s->_length = count;
     }
 
-    internal static void DestroyString(std.aj* s)
+    internal static void DestroyString(std.basic_string* s)
     {
         if (s->_chars != null)
         {
@@ -86,7 +87,7 @@ internal static unsafe class Module1
         }
     }
 
-    internal static bool LoadConfig(CGDPrinter* printer, std.aj* path)
+    internal static bool LoadConfig(CGDPrinter* printer, std.basic_string* path)
     {
         Of(printer)._printers = XDocument.Load(path->Value).Descendants("Printer").Select(p => new PRINTER
         {
@@ -120,12 +121,12 @@ internal static unsafe class Module1
         Of(printer)._infoDlgEnabled = enable;
     }
 
-    internal static void SetPrinterLabel(CGDPrinter* printer, std.aj* label)
+    internal static void SetPrinterLabel(CGDPrinter* printer, std.basic_string* label)
     {
         Of(printer)._printerLabel = label->Value;
     }
 
-    internal static void SetFileToPrint(CGDPrinter* printer, std.aj* file)
+    internal static void SetFileToPrint(CGDPrinter* printer, std.basic_string* file)
     {
         Of(printer)._fileToPrint = file->Value;
     }
