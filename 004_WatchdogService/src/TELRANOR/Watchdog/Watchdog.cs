@@ -230,7 +230,7 @@ namespace TELRANOR.Watchdog
         {
             _lastRebootTime = newRebootTime;
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-            key = key.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\CAREpoint Watchdog Service", true);
+            key = key.OpenSubKey(Defs.WATCHDOG_SERVICE_KEY, true);
             if (key != null)
             {
                 key.SetValue("Last Reboot Time", _lastRebootTime.ToString(), Microsoft.Win32.RegistryValueKind.String);
@@ -261,13 +261,13 @@ namespace TELRANOR.Watchdog
         public void DisplayCallGdDialog()
         {
             LogMessage("Displaying CallGD dialog.", NLog.LogLevel.Info);
-            _pipe.Send(new PipeMessage(2, 0, 0));
+            _pipe.Send(new PipeMessage((byte)Defs.PipeMsgType.DisplayCallGdDialog, 0, 0));
         }
 
         private void SaveRebootCount()
         {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-            key = key.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\CAREpoint Watchdog Service", true);
+            key = key.OpenSubKey(Defs.WATCHDOG_SERVICE_KEY, true);
             if (key != null)
             {
                 key.SetValue("Reboot Count", _rebootCount, Microsoft.Win32.RegistryValueKind.DWord);
@@ -282,7 +282,7 @@ namespace TELRANOR.Watchdog
         private void CreateRegistryKeys()
         {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-            key = key.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\CAREpoint Watchdog Service", true);
+            key = key.OpenSubKey(Defs.WATCHDOG_SERVICE_KEY, true);
             if (key != null)
             {
                 string[] valueNames = key.GetValueNames();
@@ -409,12 +409,12 @@ namespace TELRANOR.Watchdog
         private void PostRestartAppMessage(int appId)
         {
             // The app ID is cast to a byte, so IDs above 255 wrap.
-            _pipe.Send(new PipeMessage(6, (byte)appId, 0));
+            _pipe.Send(new PipeMessage((byte)Defs.PipeMsgType.RunRestartBatchFile, (byte)appId, 0));
         }
 
         void PostAliveQueryMessage()
         {
-            _pipe.Send(new PipeMessage(3, 0, 0));
+            _pipe.Send(new PipeMessage((byte)Defs.PipeMsgType.UwmWdiAliveQueryMsg, 0, 0));
         }
 
         private void LogNotRespondingApps()
@@ -453,7 +453,7 @@ namespace TELRANOR.Watchdog
             {
                 LogMessage("Displaying ShutDown dialog.", NLog.LogLevel.Info);
                 _isShutDownDialogDisplayed = true;
-                _pipe.Send(new PipeMessage(1, 0, 0));
+                _pipe.Send(new PipeMessage((byte)Defs.PipeMsgType.DisplayShutDownDialog, 0, 0));
             }
         }
         #endregion
@@ -486,7 +486,7 @@ namespace TELRANOR.Watchdog
         private void LoadMessageIds()
         {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-            key = key.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\CAREpoint Watchdog Service");
+            key = key.OpenSubKey(Defs.WATCHDOG_SERVICE_KEY);
             if (key != null)
             {
                 _abortResetMsg = (int)key.GetValue("AbortResetMsg", -1);
@@ -500,7 +500,7 @@ namespace TELRANOR.Watchdog
         private void LoadLastRebootInfo()
         {
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine;
-            key = key.OpenSubKey("SYSTEM\\CurrentControlSet\\services\\CAREpoint Watchdog Service");
+            key = key.OpenSubKey(Defs.WATCHDOG_SERVICE_KEY);
             if (key != null)
             {
                 // The string is parsed with the current culture, the same culture used when it was
@@ -582,7 +582,7 @@ namespace TELRANOR.Watchdog
 
         private void UpdateStatus(int appId, Defs.MsgType msgType)
         {
-            _pipe.Send(new PipeMessage(5, (byte)appId, (byte)msgType));
+            _pipe.Send(new PipeMessage((byte)Defs.PipeMsgType.UpdateStatus, (byte)appId, (byte)msgType));
         }
 
         private void HandleAcknowledge(int appId, bool isAppBusy)
@@ -634,7 +634,7 @@ namespace TELRANOR.Watchdog
         {
             _isWindowsShuttingDown = true;
             StopWatchdogTimer();
-            _pipe.Send(new PipeMessage(4, 0, 0));
+            _pipe.Send(new PipeMessage((byte)Defs.PipeMsgType.UwmGdInstallMsg, (byte)INSTALL_CLOSE_APP, 0));
             StopFirebirdService();
         }
 
