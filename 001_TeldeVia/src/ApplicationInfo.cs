@@ -14,8 +14,8 @@ namespace TeldeVia
         {
             get
             {
-                Assembly codeBase = Assembly.GetCallingAssembly();
-                return codeBase.GetName().Version;
+                Assembly assembly = Assembly.GetCallingAssembly();
+                return assembly.GetName().Version;
             }
         }
 

@@ -7,7 +7,7 @@ namespace TeldeVia
     public class CPCall : ICloneable
     {
         private MemoryStream _CPWaveStream;
-        private WaveFormat _waveFormat = new WaveFormat(8000, 8, 1);
+        private WaveFormat _waveFormat = new WaveFormat((int)CP_AUDIO_FORMAT.SAMPLING_FREQUENCY, (int)CP_AUDIO_FORMAT.SAMPLE_BIT, (int)CP_AUDIO_FORMAT.CHANNEL);
         private RawSourceWaveStream _audioStream;
 
         private string _workstationName;
@@ -104,7 +104,7 @@ namespace TeldeVia
 
         public MemoryStream CPWaveStream
         {
-            get { return _CPWaveStream ?? (_CPWaveStream = new MemoryStream(512)); }
+            get { return _CPWaveStream ?? (_CPWaveStream = new MemoryStream((int)CP_AUDIO_FORMAT.INITIAL_BUFFER_SIZE)); }
             set { _CPWaveStream = value; }
         }
 
@@ -159,7 +159,7 @@ namespace TeldeVia
             clone.StopTime = this.StopTime;
             clone.LastAudioPacketTime = this.LastAudioPacketTime;
 
-            clone._CPWaveStream = new MemoryStream(512);
+            clone._CPWaveStream = new MemoryStream((int)CP_AUDIO_FORMAT.INITIAL_BUFFER_SIZE);
             this.CPWaveStream.WriteTo(clone._CPWaveStream);
             clone.offset = this.offset;
             clone.AudioStream = new RawSourceWaveStream(clone._CPWaveStream, _waveFormat);

@@ -156,7 +156,7 @@ namespace TeldeVia
 
 		private void ReadThread()
 		{
-			byte[] rowMsgBufer = new byte[PIPE_MSG_BLOCK_LEN];
+			byte[] rawMsgBuffer = new byte[PIPE_MSG_BLOCK_LEN];
 			while (!_isExiting) // 当程序退出时跳出循环
 			{
 				// An exception ends only this pass: a broken pipe is connected again on the next.
@@ -169,12 +169,12 @@ namespace TeldeVia
 					{
 						// Read blocks until data arrives. A queued reply is therefore sent only
 						// after a read returns, and at most one reply per pass.
-						int rowMsgLen = _pipeClient.Read(rowMsgBufer, 0, PIPE_MSG_BLOCK_LEN);
-						if (rowMsgLen > 0)
+						int rawMsgLen = _pipeClient.Read(rawMsgBuffer, 0, PIPE_MSG_BLOCK_LEN);
+						if (rawMsgLen > 0)
 						{
 							// Hands the bytes read in this call to the decoder. A frame split
 							// across reads is kept in incomingMsg until the rest arrives.
-							DecodeMessage(rowMsgBufer.Take(rowMsgLen).ToArray());
+							DecodeMessage(rawMsgBuffer.Take(rawMsgLen).ToArray());
 						}
 						else
 						{
@@ -206,9 +206,9 @@ namespace TeldeVia
 			}
 		}
 
-		private void DecodeMessage(byte[] rowMsg)
+		private void DecodeMessage(byte[] rawMsg)
 		{
-			incomingMsg.AddRange(rowMsg);
+			incomingMsg.AddRange(rawMsg);
 			// Bytes are appended before the lock is tried. If another caller holds the lock, this
 			// call returns at once and its bytes wait in the buffer for the next decode pass.
 			if (Monitor.TryEnter(incomingMsg))
@@ -234,16 +234,16 @@ namespace TeldeVia
 			// After one is found, the frame is complete when the body (msgLen bytes) and a 4-byte
 			// checksum have followed it. Returns true when a frame was consumed, so the caller
 			// loops again, and false when no complete frame is buffered yet.
-			byte[] rowMsg = incomingMsg.ToArray();
+			byte[] rawMsg = incomingMsg.ToArray();
 			List<byte> datagram = new List<byte>();
 			IRPMessageHeader.Clear();
 			ushort msgID = 0, msgCmd = 0;
 			uint msgLen = 0;
 			int offset = 0;
 
-			for (int i = 0; i < rowMsg.Length; ++i)
+			for (int i = 0; i < rawMsg.Length; ++i)
 			{
-				datagram.Add(rowMsg[i]);
+				datagram.Add(rawMsg[i]);
 				if (!IRPMessageHeader.IsValid())
 				{
 					if (IRPMessageHeader.HasValidMessageHeader(datagram.ToArray()))
@@ -261,7 +261,7 @@ namespace TeldeVia
 				else if (i - IRPMessageHeader.HeaderLength - offset == msgLen + 3)
 				{
 					byte[] msg = new byte[msgLen];
-					Array.Copy(datagram.ToArray(), (long)(offset + IRPMessageHeader.HeaderLength), msg, 0L, (long)msgLen);
+					Array.Copy(datagram.ToArray(), offset + IRPMessageHeader.HeaderLength, msg, 0, msgLen);
 					// The checksum is the last 4 bytes of the frame, read little-endian on this
 					// platform.
 					uint chkSum = BitConverter.ToUInt32(datagram.ToArray(), i - 3);
@@ -413,7 +413,7 @@ namespace TeldeVia
 			double maxValue = 255.0 / 4;
 			// At 8000 samples per second, 800 samples last 0.1 s. A frequency of patchSampleID *
 			// 100 gives 100 Hz for patch 1, 200 Hz for patch 2, and so on.
-			int samplingRate = 8000;
+			int samplingRate = (int)CP_AUDIO_FORMAT.SAMPLING_FREQUENCY;
 			for (int index = 0; index < size; index++)
 			{
 				wave[index] = (byte)(128 + maxValue * Math.Sin(2 * Math.PI * index * frequency / samplingRate));
@@ -436,8 +436,8 @@ namespace TeldeVia
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(0xFFFFFFFF), 0, datagram, index, 4);
 			index += 4;
-			// Command code 4. The checksum below adds the same 4, matching IsValidCheckSum.
-			Array.Copy(BitConverter.GetBytes(4u), 0, datagram, index, 4);
+			// The command code. The checksum below adds the same code, matching IsValidCheckSum.
+			Array.Copy(BitConverter.GetBytes((uint)IRPMessageHeader.MsgCmd.ApplicationExit), 0, datagram, index, 4);
 			index += 4;
 			// ApplicationExitMessage
 			Array.Copy(BitConverter.GetBytes(time.Second), 0, datagram, index, 4);
@@ -450,13 +450,13 @@ namespace TeldeVia
 			index += 4;
 			// Month is zero-based, year counts from 1900 and day of year is zero-based, like the C
 			// struct tm fields. For example, the third month is sent as 2.
-			Array.Copy(BitConverter.GetBytes(time.Date.Month - 1), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.Month - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_MONTH_INTERVAL), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.Year - 1900), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.Year - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_YEAR_INTERVAL), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes((int)time.DayOfWeek), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.DayOfYear - 1), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.DayOfYear - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_DAY_OF_YEAR_INTERVAL), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(0), 0, datagram, index, 4);
 			index += 4;
@@ -471,7 +471,7 @@ namespace TeldeVia
 			// append the checksum bytes
 			byte[] msgBody = new byte[index - IRPMessageHeader.HeaderLength];
 			Array.Copy(datagram, IRPMessageHeader.HeaderLength, msgBody, 0, index - IRPMessageHeader.HeaderLength);
-			Array.Copy(BitConverter.GetBytes((uint)(msgBody.Sum(x => (int)x) + 4)), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes((uint)(msgBody.Sum(x => (int)x) + (int)IRPMessageHeader.MsgCmd.ApplicationExit)), 0, datagram, index, 4);
 			index += 4;
 			// The full PIPE_MSG_BLOCK_LEN array is returned. The bytes after the checksum stay
 			// zero.
@@ -490,8 +490,8 @@ namespace TeldeVia
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(0xFFFFFFFF), 0, datagram, index, 4);
 			index += 4;
-			// Command code 3. The checksum below adds the same 3.
-			Array.Copy(BitConverter.GetBytes(3u), 0, datagram, index, 4);
+			// The command code. The checksum below adds the same code.
+			Array.Copy(BitConverter.GetBytes((uint)IRPMessageHeader.MsgCmd.EndOfCall), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(time.Second), 0, datagram, index, 4);
 			index += 4;
@@ -501,13 +501,13 @@ namespace TeldeVia
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(time.Date.Day), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.Month - 1), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.Month - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_MONTH_INTERVAL), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.Year - 1900), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.Year - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_YEAR_INTERVAL), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes((int)time.DayOfWeek), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.DayOfYear - 1), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.DayOfYear - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_DAY_OF_YEAR_INTERVAL), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(0), 0, datagram, index, 4);
 			index += 4;
@@ -523,7 +523,7 @@ namespace TeldeVia
 			// append the checksum bytes
 			byte[] msgBody = new byte[index - IRPMessageHeader.HeaderLength];
 			Array.Copy(datagram, IRPMessageHeader.HeaderLength, msgBody, 0, index - IRPMessageHeader.HeaderLength);
-			Array.Copy(BitConverter.GetBytes((uint)(msgBody.Sum(x => (int)x) + 3)), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes((uint)(msgBody.Sum(x => (int)x) + (int)IRPMessageHeader.MsgCmd.EndOfCall)), 0, datagram, index, 4);
 			index += 4;
 			return datagram;
 		}
@@ -542,8 +542,8 @@ namespace TeldeVia
 			index += 4;
 			Array.Copy(BitConverter.GetBytes((uint)~audioData.Length), 0, datagram, index, 4);
 			index += 4;
-			// Command code 2. The checksum below adds the same 2.
-			Array.Copy(BitConverter.GetBytes(2u), 0, datagram, index, 4);
+			// The command code. The checksum below adds the same code.
+			Array.Copy(BitConverter.GetBytes((uint)IRPMessageHeader.MsgCmd.AudioData), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(time.Second), 0, datagram, index, 4);
 			index += 4;
@@ -553,13 +553,13 @@ namespace TeldeVia
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(time.Date.Day), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.Month - 1), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.Month - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_MONTH_INTERVAL), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.Year - 1900), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.Year - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_YEAR_INTERVAL), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes((int)time.DayOfWeek), 0, datagram, index, 4);
 			index += 4;
-			Array.Copy(BitConverter.GetBytes(time.Date.DayOfYear - 1), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes(time.Date.DayOfYear - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_DAY_OF_YEAR_INTERVAL), 0, datagram, index, 4);
 			index += 4;
 			Array.Copy(BitConverter.GetBytes(0), 0, datagram, index, 4);
 			index += 4;
@@ -581,7 +581,7 @@ namespace TeldeVia
 			// append the checksum bytes
 			byte[] msgBody = new byte[index - IRPMessageHeader.HeaderLength];
 			Array.Copy(datagram, IRPMessageHeader.HeaderLength, msgBody, 0, index - IRPMessageHeader.HeaderLength);
-			Array.Copy(BitConverter.GetBytes((uint)(msgBody.Sum(x => (int)x) + 2)), 0, datagram, index, 4);
+			Array.Copy(BitConverter.GetBytes((uint)(msgBody.Sum(x => (int)x) + (int)IRPMessageHeader.MsgCmd.AudioData)), 0, datagram, index, 4);
 			index += 4;
 			return datagram;
 		}

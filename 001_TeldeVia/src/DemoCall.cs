@@ -34,14 +34,14 @@ namespace TeldeVia
             this.PatchID = BitConverter.ToUInt32(guid.ToByteArray(), 0);
 
             string[] timeString = fileName[2].Split('_');
-            int time1, time2, time3;
+            int hour, minute, second;
             DateTime logtime;
             if (timeString.Length == 3)
             {
-                if (int.TryParse(timeString[0], out time1) && int.TryParse(timeString[1], out time2) && int.TryParse(timeString[2], out time3)
-                    && time1 >= 0 && time1 < 24 && time2 >= 0 && time2 < 60 && time3 >= 0 && time3 < 60)
+                if (int.TryParse(timeString[0], out hour) && int.TryParse(timeString[1], out minute) && int.TryParse(timeString[2], out second)
+                    && hour >= 0 && hour < 24 && minute >= 0 && minute < 60 && second >= 0 && second < 60)
                 {
-                    logtime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, time1, time2, time3);
+                    logtime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, hour, minute, second);
                     this.StartTime = logtime;
                     this.StopTime = logtime;
                 }

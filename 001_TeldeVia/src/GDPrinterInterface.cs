@@ -43,7 +43,7 @@ namespace TeldeVia
                 }
                 catch (System.Exception ex)
                 {
-                    MessageBox.Show(String.Format("Cannot Initiate GDPrinter DLL !!! \n {0}", ex.Message.ToString()), "GD Printer DLL Error");
+                    MessageBox.Show(String.Format("Cannot Initiate GDPrinter DLL !!! \n {0}", ex.Message), "GD Printer DLL Error");
                     _instance = null;
                 }
 

@@ -290,7 +290,7 @@ namespace TeldeVia {
             // A zero size is valid and yields an empty AudioData list rather than null.
             if (audioDataSize > 0) {
                 byte[] audioData = new byte[audioDataSize];
-                Array.Copy(message, offset, audioData, 0, (Int64)audioDataSize);
+                Array.Copy(message, offset, audioData, 0, audioDataSize);
                 audio.AddRange(audioData);
             }
                         
@@ -471,14 +471,15 @@ namespace TeldeVia {
                 // tm uses years since 1900 and zero-based months. For example, year 118 and mon 8
                 // give September 2018. Out-of-range fields make the DateTime constructor throw,
                 // which is mapped to null.
-                msgTime = new DateTime(timeStruct._tm_year + 1900, timeStruct._tm_mon + 1, timeStruct._tm_mday, timeStruct._tm_hour, timeStruct._tm_min, timeStruct._tm_sec);
+                msgTime = new DateTime(timeStruct._tm_year + (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_YEAR_INTERVAL, timeStruct._tm_mon + (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_MONTH_INTERVAL,
+                    timeStruct._tm_mday, timeStruct._tm_hour, timeStruct._tm_min, timeStruct._tm_sec);
             } catch (ArgumentOutOfRangeException) {
                 return null;
             }
 
             // tm_yday is zero-based while DayOfYear is one-based. Requiring them to agree acts as
             // a consistency check on the whole time block.
-            if (timeStruct._tm_yday != msgTime.Value.DayOfYear - 1) {
+            if (timeStruct._tm_yday != msgTime.Value.DayOfYear - (int)CP_TIME_STRUCT_FORMAT.TIME_STRUCT_DAY_OF_YEAR_INTERVAL) {
                 return null;
             }
 
@@ -486,7 +487,7 @@ namespace TeldeVia {
         }
 
         public static string GetStringFromBuffer(byte[] buffer, int index) {
-            string workstationName = "";
+            string value = "";
             int endOfString = 0;
 
             Encoding enc = System.Text.Encoding.UTF8;
@@ -494,21 +495,21 @@ namespace TeldeVia {
             // Index equal to buffer.Length is allowed. It decodes zero bytes, finds no terminator
             // and so returns null.
             if (index < 0 || index > buffer.Length) {
-                return workstationName;
+                return value;
             }
 
             // Decodes at most 64 bytes from index. A string with no null within that window is
             // invalid and comes back as null, which its callers reject.
-            workstationName = enc.GetString(buffer, index, Math.Max(0,Math.Min(buffer.Length - index,64)));
-            endOfString = workstationName.IndexOf('\0');
+            value = enc.GetString(buffer, index, Math.Max(0,Math.Min(buffer.Length - index,64)));
+            endOfString = value.IndexOf('\0');
 
             // A null at position 0 gives the empty string.
             if (endOfString >= 0) {
-                workstationName = workstationName.Remove(endOfString);
+                value = value.Remove(endOfString);
             } else {
-                workstationName = null;
+                value = null;
             }
-            return workstationName;
+            return value;
         }
     }
 }

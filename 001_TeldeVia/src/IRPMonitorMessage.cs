@@ -59,7 +59,7 @@ namespace TeldeVia
             frame.AddRange(BitConverter.GetBytes(~_messageID));
             frame.AddRange(BitConverter.GetBytes((uint)body.Count));
             frame.AddRange(BitConverter.GetBytes(~((uint)body.Count)));
-            frame.AddRange(BitConverter.GetBytes((uint)5));
+            frame.AddRange(BitConverter.GetBytes((uint)IRPMessageHeader.MsgCmd.Monitor));
             body.InsertRange(0, frame);
             body.AddRange(BitConverter.GetBytes(messageSum));
 

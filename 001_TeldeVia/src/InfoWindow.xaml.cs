@@ -42,12 +42,12 @@ namespace TeldeVia
             this.Resources.MergedDictionaries.Add(resDic);
         }
 
-        public void SetInfoText(string callerName)
+        public void SetInfoText(string infoText)
         {
             // set alignment first
             InfoTextBlock.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
 
-            InfoTextBlock.Text = callerName;
+            InfoTextBlock.Text = infoText;
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e)

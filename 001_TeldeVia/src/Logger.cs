@@ -151,9 +151,9 @@ namespace TeldeVia
         /// <returns>String of the timestamp generated</returns>
         private string GetLogHeader()
         {
-            return DateTime.Now.ToShortDateString().ToString()
+            return DateTime.Now.ToShortDateString()
                 + " "
-                + DateTime.Now.ToLongTimeString().ToString()
+                + DateTime.Now.ToLongTimeString()
                 + "==>";
         }
         /// <summary>
