@@ -87,7 +87,7 @@ namespace TeldeVia
                 MessageHeader header = new MessageHeader();
                 // Sums five UInt32 sizes: 5 × 4 = 20 bytes, equal to
                 // Marshal.SizeOf(MessageHeader).
-                return Marshal.SizeOf(header._cmd.GetType())
+                return Marshal.SizeOf(header._msgId.GetType())
                     + Marshal.SizeOf(header._NmsgId.GetType())
                     + Marshal.SizeOf(header._len.GetType())
                     + Marshal.SizeOf(header._Nlen.GetType())
