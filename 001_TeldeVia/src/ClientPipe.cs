@@ -73,8 +73,8 @@ namespace TeldeVia
 			{
 				if (!_isConnecting)
 				{
-					// Set here as well, so a Connect that follows at once does not start a second loop
-					// on the same stream before the thread has set it.
+					// Set before the loop starts, so a Connect that follows at once does not start a
+					// second loop on the same stream.
 					_isConnecting = true;
 					if (asynchronous)
 					{
@@ -98,8 +98,6 @@ namespace TeldeVia
 
 		private void ConnectThread()
 		{
-			// The flag stops Connect from starting a second retry loop while this one runs.
-			_isConnecting = true;
 			while (!_isExiting) // 当程序退出时跳出循环
 			{
 				try

@@ -88,8 +88,6 @@ class ClientPipe
     {
         // Keeps retrying until connected or until Close sets _isExiting. Timeouts and IO errors
         // mean the server is not listening yet; every failed attempt waits and is retried.
-        _isConnecting = true;
-
         while (!_isExiting)
         {
             try

@@ -49,9 +49,6 @@ class ServerPipe
 
     void WaitForConnectionThread()
     {
-        // Also set by WaitForConnection before it starts the thread.
-        _waitingForConnection = true;
-
         while (true)
         {
             try
